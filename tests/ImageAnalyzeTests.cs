@@ -6,6 +6,19 @@ namespace IndexReader.Tests
 {
 	public class ImageAnalyzeTests
 	{
+		/// <summary>
+		/// Binary image from rows of text: '#' ink 0xFF, anything else paper
+		/// </summary>
+		private static byte[,] Image(params string[] rows)
+		{
+			byte[,] bmp = new byte[rows.Length, rows[0].Length];
+			for(int i=0; i<rows.Length; i++)
+				for(int j=0; j<rows[i].Length; j++)
+					if (rows[i][j] == '#')
+						bmp[i,j] = 0xFF;
+			return bmp;
+		}
+
 		[Fact]
 		public void MarkupImageMergesTheBranchesOfAU()
 		{
@@ -36,6 +49,20 @@ namespace IndexReader.Tests
 			};
 
 			Assert.Equal(2, ImageAnalyze.MarkupImage(bmp).Count);
+		}
+
+		[Theory]
+		// A U inside a U: both runs of the last row join the same two objects.
+		[InlineData(28, "#########", "#.......#", "#..###..#", "#..#.#..#", "####.####")]
+		// The middle object, begun a row later, meets one root on its left and another on its right.
+		[InlineData(13, "#.....#", "#.###.#", "###.###")]
+		// The middle object takes the one on its left, then goes to the root on its right with it.
+		[InlineData(15, "......#", "..###.#", "#.#.#.#", "###.###")]
+		public void MarkupImageMergesEachObjectExactlyOnce(int area, params string[] rows)
+		{
+			ArrayList objects = ImageAnalyze.MarkupImage(Image(rows));
+
+			Assert.Equal(area, Assert.IsType<ImageAnalyze.ImageObject>(Assert.Single(objects)).area);
 		}
 	}
 }

@@ -221,6 +221,8 @@ namespace ImageProcessing
 						obj.seriesList.AddRange(obj2.seriesList);
 						obj.lastRow.AddRange(obj2.lastRow);
 						obj.series2Add.AddRange(obj2.series2Add);
+						// Objects queued under obj2 join this loop, which reads the count anew.
+						obj.mergeWith.AddRange(obj2.mergeWith);
 						obj.area += obj2.area;
 						if (obj.xMin > obj2.xMin) obj.xMin = obj2.xMin;
 						if (obj.xMax < obj2.xMax) obj.xMax = obj2.xMax;
@@ -315,24 +317,29 @@ namespace ImageProcessing
 									if (IsIntersect(series2AddL, series))
 									{
 										imgObj.intersected = true;
+										// An object already queued for merging this row stands
+										// for the group of its topmost root.
+										imgObj2 = imgObj;
+										while (imgObj2.rootObject != null)
+											imgObj2 = imgObj2.rootObject;
 										//уже определен другой родительский объект
 										if (series.rootObject != null)
 										{
 											// The segment is already counted in its first root, so
-											// a further overlapping object is only queued for
-											// merging and its pixels are not added a second time.
-											series.rootObject.mergeWith.Add(imgObj);
-											imgObj.rootObject = series.rootObject;
+											// a further overlapping group is queued for merging
+											// once and its pixels are not added a second time.
+											if (imgObj2 != series.rootObject)
+											{
+												series.rootObject.mergeWith.Add(imgObj2);
+												imgObj2.rootObject = series.rootObject;
+											}
 											break;
 										}
 										else
 										{
 											//это новый родительский объект
 											//пересекающейся строки
-											if (imgObj.rootObject == null)
-												series.rootObject = imgObj;
-											else
-												series.rootObject = imgObj.rootObject;
+											series.rootObject = imgObj2;
 											imgObj.series2Add.Add(series);
 											int count = series.end-series.begin+1;
 											imgObj.area+= count;
