@@ -94,6 +94,16 @@ namespace IndexReader.Tests
 		}
 
 		[Fact]
+		public void ReadIndexReadsAStripThatRunsPastTheImage()
+		{
+			// Cut at 120 rows, the image ends above the strip's bottom edge but below the digits.
+			Bitmap envelope = DrawEnvelope("907153", 0).Clone(new Rectangle(0, 0, 500, 120), PixelFormat.Format32bppArgb);
+			byte[,] binIndex;
+
+			Assert.Equal("907153", Program.ReadIndex(envelope, net, out binIndex));
+		}
+
+		[Fact]
 		public void GrayscaleWeighsTheColours()
 		{
 			Bitmap bmp = new Bitmap(3, 1);

@@ -929,7 +929,9 @@ namespace ImageProcessing
 			gph.AddLine(P1B, P2B);
 			gph.AddLine(P2B, P2T);
 			gph.AddLine(P2T, P1T);
-			Region myRegion = new Region(gph);
+			// Only the part of the strip inside the image is sampled; the rest stays paper.
+			Region myRegion = new Region(new Rectangle(0, 0, grayImg.GetLength(1), grayImg.GetLength(0)));
+			myRegion.Intersect(gph);
 
 			//Определение ориентации и сторон выделения индекса
 			double dx,dy;
