@@ -64,5 +64,18 @@ namespace IndexReader.Tests
 
 			Assert.Equal(area, Assert.IsType<ImageAnalyze.ImageObject>(Assert.Single(objects)).area);
 		}
+
+		[Fact]
+		public void MarkupImageMergesEveryPairThatMeetsInARow()
+		{
+			// Two pairs meet in row 1; the right pair goes on below only under its second object.
+			ArrayList objects = ImageAnalyze.MarkupImage(Image(
+				"#.#.#.###",
+				"###.###.#",
+				"........#",
+				"........#"));
+
+			Assert.Equal(new[] { 5, 10 }, new[] { ((ImageAnalyze.ImageObject)objects[0]).area, ((ImageAnalyze.ImageObject)objects[1]).area });
+		}
 	}
 }

@@ -233,7 +233,7 @@ namespace ImageProcessing
 						objects2View.Remove(obj2);
 					}
 					obj.mergeWith.Clear();
-					i = objects2View.IndexOf(obj)+1;
+					i = objects2View.IndexOf(obj);
 				}
 			}
  
