@@ -94,6 +94,18 @@ namespace IndexReader.Tests
 		}
 
 		[Fact]
+		public void ReadIndexFindsNoMarkersInARowOfEightBars()
+		{
+			// The eighth bar, set 3 higher, ends first and so leads the list of objects.
+			Bitmap envelope = DrawEnvelope("907153", 0);
+			using (Graphics gr = Graphics.FromImage(envelope))
+				gr.FillRectangle(Brushes.Black, 360, 54, 30, 6);
+			byte[,] binIndex;
+
+			Assert.Null(Program.ReadIndex(envelope, net, out binIndex));
+		}
+
+		[Fact]
 		public void ReadIndexReadsAStripThatRunsPastTheImage()
 		{
 			// Cut at 120 rows, the image ends above the strip's bottom edge but below the digits.

@@ -494,7 +494,7 @@ namespace ImageProcessing
 								markers.Add(obj);
 								// Scanning restarts after each addition so that objects rejected
 								// earlier are tested again against the new member.
-								j = 0;
+								j = -1;
 								break;
 							}
 						}
