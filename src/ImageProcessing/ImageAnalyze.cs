@@ -996,6 +996,9 @@ namespace ImageProcessing
 			Pen karalP = new Pen(Color.Red, 2);
 			gr.DrawPath(karalP, gph);
 			gr.Dispose();
+			karalP.Dispose();
+			myRegion.Dispose();
+			gph.Dispose();
 			return binIndex;
 		}
 
