@@ -744,34 +744,34 @@ namespace ImageProcessing
 			}
 
 			//Поиск 7 центров
-			ArrayList marKers = FindMarkers(completeObjects, 7);
+			ArrayList markers = FindMarkers(completeObjects, 7);
 			//Нет 7 центров! Ищем 6 центов
-			if (marKers.Count == 0)
+			if (markers.Count == 0)
 			{
-				marKers = FindMarkers(completeObjects, 6);
+				markers = FindMarkers(completeObjects, 6);
 				//Нет и 6 центров
-				if (marKers.Count == 0)
-					return marKers;
+				if (markers.Count == 0)
+					return markers;
 			}
 
 			//Разбиваем центры на пары 3-х по обе стороны
 			//Создаем линию и определяем ряд и столбец матрицы, по которому перемещаем образы
 			//в нужном направлении
-			ImageObject m1 = (ImageObject)marKers[0], m2 = (ImageObject)marKers[0];
+			ImageObject m1 = (ImageObject)markers[0], m2 = (ImageObject)markers[0];
 			// The axis on which the markers spread more, by summed distance from the first marker,
 			// decides whether the end markers m1 and m2 are picked by x or by y.
 			double ymax=0, xmax=0;
-			for(int i=1; i<marKers.Count; i++)
+			for(int i=1; i<markers.Count; i++)
 			{
-				imgObj = (ImageObject)marKers[i];
+				imgObj = (ImageObject)markers[i];
 				xmax += Math.Abs(m1.cX-imgObj.cX);
 				ymax += Math.Abs(m1.cY-imgObj.cY);
 			}
 			if (xmax >= ymax)
 			{
-				for(int i=1; i<marKers.Count; i++)
+				for(int i=1; i<markers.Count; i++)
 				{
-					imgObj = (ImageObject)marKers[i];
+					imgObj = (ImageObject)markers[i];
 					if (m1.cX > imgObj.cX)
 						m1 = imgObj;
 					if (m2.cX < imgObj.cX)
@@ -780,9 +780,9 @@ namespace ImageProcessing
 			}
 			else
 			{
-				for(int i=1; i<marKers.Count; i++)
+				for(int i=1; i<markers.Count; i++)
 				{
-					imgObj = (ImageObject)marKers[i];
+					imgObj = (ImageObject)markers[i];
 					if (m1.cY < imgObj.cY)
 						m1 = imgObj;
 					if (m2.cY > imgObj.cY)
@@ -792,12 +792,12 @@ namespace ImageProcessing
 
 			// Markers are removed from the candidates so that none of them can be matched below as
 			// an inner marker.
-			for(int i=0; i<marKers.Count; i++)
-				completeObjects.Remove(marKers[i]);
+			for(int i=0; i<markers.Count; i++)
+				completeObjects.Remove(markers[i]);
 
 			//Если не хватает еще одного маркера, то расчитываем его положение и
 			//проверяем наличыие
-			if (marKers.Count == 6)
+			if (markers.Count == 6)
 			{
 				// With only six markers, an end marker is looked for 20% of the m1–m2 span beyond
 				// each end. For m1.cX = 100 and m2.cX = 300, that gives 60 and 340. Only the
@@ -856,9 +856,9 @@ namespace ImageProcessing
 			ImageObject mediumMarker=null;
 			if (insideMarker != null)
 			{
-				for(int i=0; i<marKers.Count; i++)
+				for(int i=0; i<markers.Count; i++)
 				{
-					imgObj = (ImageObject)marKers[i];
+					imgObj = (ImageObject)markers[i];
 					if (imgObj != insideMarker.rootObject && 
 						GetDistance(insideMarker.rootObject,imgObj) < 54 && 
 						(double)insideMarker.rootObject.area / imgObj.area < 1.1)
@@ -870,17 +870,17 @@ namespace ImageProcessing
 			}
 			
 			//Формируем массив маркеров
-			marKers.Clear();
+			markers.Clear();
 			// The order here is end, medium, end, inner, and CutIndex reads the markers by
 			// position. The list stays empty if either the inner or the medium marker is missing.
 			if (insideMarker != null && mediumMarker != null)
 			{
-				marKers.Add(m1);
-				marKers.Add(mediumMarker);
-				marKers.Add(m2);
-				marKers.Add(insideMarker);
+				markers.Add(m1);
+				markers.Add(mediumMarker);
+				markers.Add(m2);
+				markers.Add(insideMarker);
 			}
-			return marKers;
+			return markers;
 		}
 
 		/// <summary>
