@@ -952,9 +952,9 @@ namespace ImageProcessing
 			// and each output column advances 0.5 source pixels.
 			double xT = indexWidth/Math.Sqrt(Sqr(P1T.X-P2T.X)+Sqr(P1T.Y-P2T.Y));
 			double yT = indexHeight/Math.Sqrt(Sqr(P1T.X-P1B.X)+Sqr(P1T.Y-P1B.Y));
-			double PS = Math.Atan2(dy, dx);
-			double sinphi = Math.Sin(PS);
-			double cosphi = Math.Cos(PS);
+			double phi = Math.Atan2(dy, dx);
+			double sinphi = Math.Sin(phi);
+			double cosphi = Math.Cos(phi);
 			//Интерполируемые точки изображения
 			byte [,] map = new byte [2,2];
 			for(int i=0; i<indexHeight; i++)
@@ -963,7 +963,7 @@ namespace ImageProcessing
 
 				x = j/xT;
 				y = i/yT;
-				// This rotates the output offset by PS and moves it to P1T, giving the source
+				// This rotates the output offset by phi and moves it to P1T, giving the source
 				// position.
 				double U = x*cosphi+y*sinphi+P1T.X;
 				double V = -x*sinphi+y*cosphi+P1T.Y;
@@ -993,10 +993,10 @@ namespace ImageProcessing
 			}
 			//Рисуем выделение
 			Graphics gr = Graphics.FromImage(srcBmp);
-			Pen karalP = new Pen(Color.Red, 2);
-			gr.DrawPath(karalP, gph);
+			Pen redPen = new Pen(Color.Red, 2);
+			gr.DrawPath(redPen, gph);
 			gr.Dispose();
-			karalP.Dispose();
+			redPen.Dispose();
 			myRegion.Dispose();
 			gph.Dispose();
 			return binIndex;
