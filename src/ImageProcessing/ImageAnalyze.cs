@@ -1099,16 +1099,16 @@ namespace ImageProcessing
 					double y = i/yT;
 					Point P = new Point((int)x,(int)y);
 					//Следим за выходом из границ
-					int Q = P.X+1, R = P.Y+1;
+					int rX = P.X+1, rY = P.Y+1;
 					// x stays below width because j < 50, so only the +1 neighbour needs clamping.
-					if (Q == width)
-						Q = width-1;
-					if (R == height)
-						R = height-1;
+					if (rX == width)
+						rX = width-1;
+					if (rY == height)
+						rY = height-1;
 					map[0,0] = bmpNum[P.Y,P.X];
-					map[0,1] = bmpNum[P.Y,Q];
-					map[1,0] = bmpNum[R,P.X];
-					map[1,1] = bmpNum[R,Q];
+					map[0,1] = bmpNum[P.Y,rX];
+					map[1,0] = bmpNum[rY,P.X];
+					map[1,1] = bmpNum[rY,rX];
 					//Интерполяция
 					byte interpolatedPixel = 
 						(byte)Round((P.Y+1-y)* (P.X+1-x)* map[0,0] + 
