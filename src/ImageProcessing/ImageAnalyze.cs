@@ -277,7 +277,7 @@ namespace ImageProcessing
 			ArrayList newObjects = new ArrayList();
 
 			ImageObject imgObj, imgObj2;
-			Series series, series2AddL;
+			Series series, lastSeries;
 			// Series is a struct, so each Add boxes a copy; reusing this variable for the next run
 			// leaves segments already stored unchanged.
 			series = default(Series);
@@ -313,8 +313,8 @@ namespace ImageProcessing
 								imgObj = (ImageObject) objects2View[k];
 								for (l=0; l<imgObj.lastRow.Count; l++)
 								{
-									series2AddL = (Series)imgObj.lastRow[l];
-									if (IsIntersect(series2AddL, series))
+									lastSeries = (Series)imgObj.lastRow[l];
+									if (IsIntersect(lastSeries, series))
 									{
 										imgObj.intersected = true;
 										// An object already queued for merging this row stands
